@@ -45,12 +45,13 @@ public class HighScoreUIManager : MonoBehaviour
 
         var scoreString = PlayerPrefs.GetString("Score");
         
-        // Rows appear in stored order, already sorted by AddNewScore.
+        // Rows appear in stored order, already sorted by AddNewScore, and are numbered from 1.
         foreach (var (playerName, score) in ParseScores(scoreString))
         {
             HighScoreEntry newHighScoreUIEntry = Instantiate(highScoreUIEntryPrefab, highScoreUIEntryParent).GetComponent<HighScoreEntry>();
             highScoreUIEntries.Add(newHighScoreUIEntry.gameObject);
             
+            newHighScoreUIEntry.highScorePosition.text = highScoreUIEntries.Count.ToString();
             newHighScoreUIEntry.highScoreName.text = playerName;
             newHighScoreUIEntry.highScoreScore.text = score.ToString();
         }
