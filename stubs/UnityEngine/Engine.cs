@@ -122,7 +122,7 @@ namespace UnityEngine
                     b.awoken = true;
                     Send(b, "Awake");
                 }
-                if (b.enabledSelf && !b.onEnableSent && IsLive(b))
+                if (!b.onEnableSent && IsLive(b))
                 {
                     b.onEnableSent = true;
                     Send(b, "OnEnable");

@@ -133,7 +133,6 @@ namespace UnityEngine
         {
             foreach (var (to, other) in new[] { (a, b), (b, a) })
             {
-                if (!to.gameObject) continue;
                 foreach (var behaviour in to.GetComponents<MonoBehaviour>().Where(Engine.IsLive)) Engine.Send(behaviour, message, other);
             }
         }
