@@ -58,16 +58,20 @@ public class Host
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string rest = words.Length > 1 ? line.Trim().Substring(words[0].Length).Trim() : "";
         var output = new StringBuilder();
+        void SetKeys(bool down)
+        {
+            foreach (var key in words.Skip(1)) Engine.SetKey(Enum.Parse<KeyCode>(key), down);
+        }
         switch (words.FirstOrDefault())
         {
             case "hold":
             case "release":
-                foreach (var key in words.Skip(1)) Engine.SetKey(Enum.Parse<KeyCode>(key), words[0] == "hold");
+                SetKeys(words[0] == "hold");
                 break;
             case "press":
-                foreach (var key in words.Skip(1)) Engine.SetKey(Enum.Parse<KeyCode>(key), true);
+                SetKeys(true);
                 Engine.Frame(FrameTime);
-                foreach (var key in words.Skip(1)) Engine.SetKey(Enum.Parse<KeyCode>(key), false);
+                SetKeys(false);
                 break;
             case "mouse":
                 Engine.MoveMouse(Number(words[1]), Number(words[2]));
@@ -104,7 +108,7 @@ public class Host
     {
         var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
             .Select(s => s.name + (s == SceneManager.GetActiveScene() ? "*" : ""));
-        var panels = Engine.Objects.Where(o => o.GetComponent<CanvasGroup>() && !o.transform.parent && o.GetComponent<CanvasGroup>().alpha > 0)
+        var panels = Engine.Objects.Where(o => o.GetComponent<CanvasGroup>()?.alpha > 0 && !o.transform.parent)
             .Select(o => o.name + Texts(o.transform));
         return $"{Time.time:0.00}s | scenes {string.Join(", ", scenes)} | cursor {Cursor.lockState} | " + string.Join(" | ", panels);
     }

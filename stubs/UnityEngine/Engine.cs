@@ -92,9 +92,11 @@ namespace UnityEngine
             finally { building = null; }
             scene.isLoaded = true;
             SceneManager.loaded.Add(scene);
-            foreach (var o in objects.Where(o => o.scene == scene && o.transform.parent is null).ToList()) Wake(o);
+            foreach (var o in Roots(scene)) Wake(o);
             return scene;
         }
+
+        internal static List<GameObject> Roots(Scene scene) => objects.Where(o => o.scene == scene && o.transform.parent is null).ToList();
 
         internal static void Join(GameObject o, Scene scene)
         {
@@ -337,7 +339,7 @@ namespace UnityEngine.SceneManagement
         {
             scene.isLoaded = false;
             loaded.Remove(scene);
-            foreach (var o in Engine.objects.Where(o => o.scene == scene && o.transform.parent is null).ToList()) Engine.DestroyNow(o);
+            foreach (var o in Engine.Roots(scene)) Engine.DestroyNow(o);
             if (active == scene) active = loaded.FirstOrDefault();
         }
     }
