@@ -9,9 +9,15 @@ public class BubbleBehaviour : MonoBehaviour
 {
     public static event System.Action<bool> bubbleDropped;
 
+    private bool popping;
+
     private void OnTriggerEnter(Collider other)
     {
         Debug.Log("BubbleTriggered by: " + other.tag + other.name);
+        if (popping)
+        {
+            return;
+        }
         if (other.CompareTag("DropZone"))
         {
             Debug.Log("Trigger Success Event");
@@ -30,6 +36,7 @@ public class BubbleBehaviour : MonoBehaviour
     /// </summary>
     private IEnumerator PlaySoundThenDestroy()
     {
+        popping = true;
         GetComponent<AudioSource>().Play();
         yield return new WaitForSeconds(1f);
         Destroy(gameObject);

@@ -27,9 +27,12 @@ public class BubbleController : MonoBehaviour
     
     void Awake()
     {
-        // Subscribes to a static event; the handler stays registered after this object is
-        // destroyed.
         DroneController.isInPickupZone += ChangePickupStatus;
+    }
+
+    private void OnDestroy()
+    {
+        DroneController.isInPickupZone -= ChangePickupStatus;
     }
 
     // Start is called before the first frame update

@@ -20,15 +20,14 @@ public class HighScoreUIManager : MonoBehaviour
 
     public void SaveHighScore()
     {
-        // Names containing ':' or ';' break the stored format, and ParseScores later drops those
-        // entries.
         AddNewScore(highScoreUIEntryText.text, InGameUIManager.Instance.score);
         DisplayHighScoreUI();
     }
 
     public void DisableHighScoreInputUI()
     {
-        highScoreUIEntryParent.gameObject.SetActive(false);
+        highScoreInput.GetComponent<CanvasGroup>().alpha = 0;
+        highScoreInput.GetComponent<CanvasGroup>().blocksRaycasts = false;
     }
     public void DisplayHighScoreUI()
     {
@@ -59,8 +58,12 @@ public class HighScoreUIManager : MonoBehaviour
 
     private void Awake()
     {
-        // Static subscription lasts past this object's destruction.
         UIManager.newSceneLoaded += SceneLoadingBehaviour;
+    }
+
+    private void OnDestroy()
+    {
+        UIManager.newSceneLoaded -= SceneLoadingBehaviour;
     }
     private void SceneLoadingBehaviour(string sceneName)
     {
@@ -91,7 +94,8 @@ public class HighScoreUIManager : MonoBehaviour
 
         List<(string playerName, int score)> highScores = ParseScores(existingScores);
         
-        highScores.Add((playerName, newScore));
+        // ':' and ';' separate the stored entries, so they are dropped from the name.
+        highScores.Add((playerName.Replace(":", "").Replace(";", ""), newScore));
         
         // Sorts descending; the list is never trimmed, so it keeps growing.
         highScores.Sort((a, b) => b.score.CompareTo(a.score));

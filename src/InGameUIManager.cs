@@ -46,6 +46,12 @@ public class InGameUIManager : MonoBehaviour
         
     }
 
+    private void OnDestroy()
+    {
+        BubbleBehaviour.bubbleDropped -= IncreaseScore;
+        UIManager.newSceneLoaded -= SceneLoadingBehaviour;
+    }
+
     private void GameOver()
     {
         UIManager.Instance.UnloadScene("City");
@@ -120,6 +126,7 @@ public class InGameUIManager : MonoBehaviour
         {
             _timeRemaining = 0f;
             _timerRunning  = false;
+            GameOver();
         }
     }
 

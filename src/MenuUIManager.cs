@@ -13,6 +13,11 @@ public class MenuUIManager : MonoBehaviour
         UIManager.newSceneLoaded += SceneLoadingBehaviour;
     }
 
+    private void OnDestroy()
+    {
+        UIManager.newSceneLoaded -= SceneLoadingBehaviour;
+    }
+
     private void Start()
     {
         GetComponent<CanvasGroup>().alpha = 1;

@@ -52,8 +52,8 @@ public class RollingBallController : MonoBehaviour
         float moveVertical = Input.GetAxis("Vertical");
 
         // Calculate movement direction relative to camera
-        Vector3 forward = cameraFollowTarget.forward;
-        Vector3 right = cameraFollowTarget.right;
+        Vector3 forward = cameraFollowTarget ? cameraFollowTarget.forward : Vector3.forward;
+        Vector3 right = cameraFollowTarget ? cameraFollowTarget.right : Vector3.right;
 
         // Flatten vectors onto XZ plane
         forward.y = 0f;
@@ -98,6 +98,9 @@ public class RollingBallController : MonoBehaviour
 
     private void HandleCameraRotation()
     {
+        if (!cameraFollowTarget)
+            return;
+
         float rotX = Input.GetAxis("Mouse X");
         float rotY = Input.GetAxis("Mouse Y");
 

@@ -44,6 +44,9 @@ public class JobTests : IDisposable
         status = Run("wait 1", "click UI LoadScene MainMenu");
         Assert.Contains("| Menu", status);
         Assert.DoesNotContain("InGame", status);
+
+        // The panels of the run before are destroyed and must not hear the new run's scene loads.
+        Assert.Contains("| InGame Score=0", new Host(prefsFile).Run("click UI LoadScene City"));
     }
 
     [Fact]
@@ -128,6 +131,10 @@ public class JobTests : IDisposable
         Assert.DoesNotContain("City", status);
         Assert.Contains("cursor None", status);
         Assert.Contains("| Highscore NameInput=", status);
+
+        var again = new Host(prefsFile);
+        again.Run("click UI LoadScene City");
+        Assert.Contains("| Highscore NameInput=", again.Run("click InGame RemoveTime 100"));
     }
 
     [Fact]

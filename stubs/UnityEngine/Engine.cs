@@ -146,14 +146,22 @@ namespace UnityEngine
             {
                 foreach (var child in gameObject.transform.children.ToList()) DestroyNow(child.gameObject);
                 gameObject.transform.parent?.children.Remove(gameObject.transform);
-                foreach (var component in gameObject.components) component.destroyed = true;
+                foreach (var component in gameObject.components) Forget(component);
                 objects.Remove(gameObject);
             }
             else if (o is Component component)
             {
                 component.gameObject.components.Remove(component);
+                Forget(component);
             }
             o.destroyed = true;
+        }
+
+        /// <summary>OnDestroy goes to the behaviours that were awoken.</summary>
+        static void Forget(Component component)
+        {
+            if (component is Behaviour { awoken: true } b) Send(b, "OnDestroy");
+            component.destroyed = true;
         }
 
         static void Broadcast(string message)

@@ -173,9 +173,15 @@ namespace UnityEngine
         public string tag { get => owner.tag; set => owner.tag = value; }
         public override string name { get => owner.name; set => owner.name = value; }
 
-        public T GetComponent<T>() => owner.GetComponent<T>();
+        /// <summary>Throws once this component is destroyed, as the engine does.</summary>
+        public T GetComponent<T>() => destroyed ? throw new MissingReferenceException(GetType().Name + " has been destroyed") : owner.GetComponent<T>();
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public bool CompareTag(string other) => owner.CompareTag(other);
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     /// <summary>Position and rotation, local to the parent; there is no scale.</summary>
