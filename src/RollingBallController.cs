@@ -98,9 +98,6 @@ public class RollingBallController : MonoBehaviour
 
     private void HandleCameraRotation()
     {
-        if (!cameraFollowTarget)
-            return;
-
         float rotX = Input.GetAxis("Mouse X");
         float rotY = Input.GetAxis("Mouse Y");
 
@@ -108,7 +105,8 @@ public class RollingBallController : MonoBehaviour
         currentRotationX += rotX * rotationSpeed;
 
         // Keep vertical rotation minimal or ignored to prevent flipping
-        cameraFollowTarget.rotation = Quaternion.Euler(0f, currentRotationX, 0f);
+        if (cameraFollowTarget)
+            cameraFollowTarget.rotation = Quaternion.Euler(0f, currentRotationX, 0f);
 
         // Update camera position based on rotation
         UpdateCameraPosition();
