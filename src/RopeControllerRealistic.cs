@@ -28,19 +28,19 @@ public class RopeControllerRealistic : MonoBehaviour
     {
         lineRenderer = GetComponent<LineRenderer>();
         Vector3 ropeStartPoint = whatTheRopeIsConnectedTo.position;
-        List<Vector3> RopeSectionPositions = new List<Vector3>();
+        List<Vector3> ropeSectionPositions = new List<Vector3>();
         // Seven sections are always built, from the anchor downward. With ropeSectionLength 1 and
         // the anchor at y=5, they sit at y=5,4,...,-1.
         for (int i = 0; i < 7; i++)
         {
-            RopeSectionPositions.Add(ropeStartPoint);
+            ropeSectionPositions.Add(ropeStartPoint);
             ropeStartPoint.y -= ropeSectionLength;
 
         }
         // Reversing the list puts the anchor last and the bottom section first.
-        for (int i = RopeSectionPositions.Count - 1; i >= 0; i--)
+        for (int i = ropeSectionPositions.Count - 1; i >= 0; i--)
         {
-            allRopeSections.Add(new RopeSection(RopeSectionPositions[i]));
+            allRopeSections.Add(new RopeSection(ropeSectionPositions[i]));
         }
     }
     private void Update()
@@ -139,11 +139,6 @@ public class RopeControllerRealistic : MonoBehaviour
     List<Vector3> CalculateAccelerations(List<RopeSection> allRopeSections)
     {
         List<Vector3> allRopeAccelerations = new List<Vector3>();
-        float kAttachedRope = kRope;
-        float dAttachedRope = dRope;
-        float airRes = aRope;
-        float massOfRopeSection = mRopeSection;
-        float lengthOfAttachedstring = ropeSectionLength;
         List<Vector3> forces = new List<Vector3>();
 
         for (int i = 0; i < allRopeSections.Count - 1; i++)
@@ -154,14 +149,14 @@ public class RopeControllerRealistic : MonoBehaviour
 
             // Hooke's law: with k=40, rest length 1 and distance 1.1, the tension is 4. A negative
             // value pushes the sections apart.
-            float springForce = kAttachedRope * (distanceToNext - lengthOfAttachedstring);
+            float springForce = kRope * (distanceToNext - ropeSectionLength);
 
             // Dotting with the unnormalised vector and then dividing by its length gives the
             // closing speed along the link.
             float relativeVelOfNext = Vector3.Dot(allRopeSections[i + 1].vel - allRopeSections[i].vel, vecToNext);
-            float dampingForceForce = dAttachedRope * (relativeVelOfNext / distanceToNext);
+            float dampingForce = dRope * (relativeVelOfNext / distanceToNext);
 
-            Vector3 totalForceInducedByNext = -(springForce + dampingForceForce) * dirToNext;
+            Vector3 totalForceInducedByNext = -(springForce + dampingForce) * dirToNext;
             // The two negations cancel, so a stretched or separating link pulls section i toward
             // section i+1.
             totalForceInducedByNext = -totalForceInducedByNext;
@@ -179,12 +174,12 @@ public class RopeControllerRealistic : MonoBehaviour
             }
 
             float speedOfSection = allRopeSections[i].vel.magnitude;
-            float dragAmount = airRes * (speedOfSection * speedOfSection);
+            float dragAmount = aRope * (speedOfSection * speedOfSection);
             // Quadratic drag: with a=0.05 and speed 2, the drag force is 0.2. A zero velocity
             // normalises to zero, so a resting section gets no drag.
             Vector3 dragDirection = dragAmount * (allRopeSections[i].vel.normalized);
 
-            float massActingUpon = massOfRopeSection;
+            float massActingUpon = mRopeSection;
             if (i == 0)
             {
                 // The bottom section also carries the hanging object's mass. That object must have
@@ -246,9 +241,7 @@ public class RopeControllerRealistic : MonoBehaviour
     {
         // RopeSection is a struct, so the copy must be written back into the list.
         RopeSection currentSection = allRopeSections[listPos];
-        Vector3 finalPos = currentSection.pos;
-        finalPos += finalChange;
-        currentSection.pos = finalPos;
+        currentSection.pos += finalChange;
         allRopeSections[listPos] = currentSection;
     }
     private void DebugRopeLength()
