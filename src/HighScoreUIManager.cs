@@ -122,7 +122,7 @@ public class HighScoreUIManager : MonoBehaviour
             if (!string.IsNullOrWhiteSpace(entry))
             {
                 // Entries without exactly one ':' or with a non-integer score are skipped.
-                string[] nameScore = entry.Split(':', System.StringSplitOptions.None);
+                string[] nameScore = entry.Split(':');
                 if (nameScore.Length == 2)
                 {
                     string playerName = nameScore[0];
